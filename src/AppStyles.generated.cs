@@ -13,6 +13,7 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
+using Path = Avalonia.Controls.Shapes.Path;
 
 [EditorBrowsable(EditorBrowsableState.Never)]
 public partial class AppStyles

@@ -7,7 +7,7 @@ namespace PelraNex.Views;
 /// <summary>
 /// Code-behind for the home tab; layout comes from its markup file.
 /// </summary>
-public class HomeTabView : UserControl
+public partial class HomeTabView : UserControl
 {
     public HomeTabView()
     {

@@ -288,6 +288,9 @@ public sealed class HelperDaemon
                 proc.StandardInput.Close();
                 if (!proc.WaitForExit(5000)) proc.Kill(entireProcessTree: true);
                 proc.WaitForExit(3000); // bounded final reap
+                // The timed waits can return before the output readers finish; the untimed wait
+                // lets the last lines reach the log before it is disposed below.
+                if (proc.HasExited) proc.WaitForExit();
             }
             catch { }
         }
