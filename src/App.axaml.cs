@@ -1,7 +1,9 @@
 using Avalonia;
-using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using PelraNex.Services;
+using PelraNex.ViewModels;
+using PelraNex.Views;
 
 namespace PelraNex;
 
@@ -10,12 +12,15 @@ public partial class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
+        // The generated styles come after the Fluent theme so that they override it.
+        AppStyles.PopulateAppStyles(null!, Styles);
+        Loc.Instance.Language = AppServices.Instance.Settings.Settings.Language;
     }
 
     public override void OnFrameworkInitializationCompleted()
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-            desktop.MainWindow = new Window();
+            desktop.MainWindow = new MainWindow { DataContext = new HomeViewModel() };
         base.OnFrameworkInitializationCompleted();
     }
 }

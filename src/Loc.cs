@@ -23,7 +23,7 @@ public sealed class Loc : INotifyPropertyChanged
         {
             if (_language == value) return;
             _language = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Language)));
             LanguageChanged?.Invoke(this, EventArgs.Empty);
         }

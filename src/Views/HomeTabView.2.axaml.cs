@@ -47,7 +47,7 @@ public partial class HomeTabView : UserControl
 
             var label = new TextBlock();
             content.Children.Add(label);
-            label.Bind(TextBlock.TextProperty, new Binding("Label"));
+            label.Bind(TextBlock.TextProperty, new Binding("Name"));
             label.FontSize = 12.5d;
             label.FontWeight = FontWeight.SemiBold;
             label.HorizontalAlignment = HorizontalAlignment.Center;
@@ -75,7 +75,7 @@ public partial class HomeTabView : UserControl
             var statusText = new TextBlock();
             statusRow.Children.Add(statusText);
             statusText.FontSize = 10.5d;
-            statusText.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+            statusText.Bind(TextBlock.TextProperty, new Binding("Status"));
             statusText.Bind(TextBlock.ForegroundProperty, new Binding("StatusBrush"));
             statusText.TextTrimming = TextTrimming.CharacterEllipsis;
 

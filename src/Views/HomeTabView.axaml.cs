@@ -1,6 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml;
+using PelraNex.ViewModels;
 
 namespace PelraNex.Views;
 
@@ -13,6 +15,8 @@ public partial class HomeTabView : UserControl
     {
         // Must run before touching any named child controls.
         InitializeComponent();
+        this.FindControl<ItemsControl>("Tiles")!.ItemTemplate =
+            new FuncDataTemplate<ServiceItemViewModel>((_, _) => (Control)TileMarkupClosure.BuildTileTree(null!));
     }
 
     private void InitializeComponent()

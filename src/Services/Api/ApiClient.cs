@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using PelraNex.Models;
 using PelraNex.Services.Storage;
@@ -61,7 +60,7 @@ public sealed class ApiClient(SettingsStore store)
         var baseUrl = store.Settings.ApiBase.TrimEnd('/') + "/";
         using var request = new HttpRequestMessage(method, new Uri(new Uri(baseUrl), path));
         request.Headers.UserAgent.ParseAdd(AppInfo.UserAgent);
-        if (body != null) request.Content = JsonContent.Create(body);
+        if (body != null) request.Content = new StringContent(body.ToJsonString(), System.Text.Encoding.UTF8, "application/json");
         HttpResponseMessage response;
         string text;
         try

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace PelraNex.Views;
+
+public partial class InviteView : UserControl
+{
+    public InviteView() => InitializeComponent();
+}

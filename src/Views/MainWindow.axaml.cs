@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace PelraNex.Views;
+
+public partial class MainWindow : Window
+{
+    public MainWindow() => InitializeComponent();
+}

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace PelraNex.Views;
+
+public partial class OrdersView : UserControl
+{
+    public OrdersView() => InitializeComponent();
+}
