@@ -20,7 +20,12 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-            desktop.MainWindow = new MainWindow { DataContext = new HomeViewModel() };
+        {
+            var home = new HomeViewModel();
+            desktop.MainWindow = new MainWindow { DataContext = home };
+            // Quitting disconnects, so the core stops and the system proxy goes off with the window.
+            desktop.Exit += (_, _) => Task.Run(home.Connection.DisconnectAsync).Wait();
+        }
         base.OnFrameworkInitializationCompleted();
     }
 }

@@ -1,12 +1,16 @@
 using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Net;
 using Avalonia;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PelraNex.Models;
 using PelraNex.Services;
 using PelraNex.Services.Api;
+using PelraNex.Services.Core;
 using PelraNex.Services.Storage;
 
 namespace PelraNex.ViewModels;
@@ -19,8 +23,20 @@ public sealed partial class HomeViewModel : ViewModelBase
     [ObservableProperty] private string? _toast;
     [ObservableProperty] private string? _error;
     [ObservableProperty] private bool _isHomeTab = true;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
+    private bool _isConnected;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
+    private bool _isBusy;
 
     public ObservableCollection<ServiceItemViewModel> Services { get; } = new();
+    public ObservableCollection<NodeItemViewModel> Nodes { get; } = new();
+
+    public CoreConnection Connection { get; } = new(AppServices.Instance.Settings);
+
+    private NodeList? _nodeList;
+    private Task? _speedTest;
 
     private int _toastSerial;
 
@@ -40,8 +56,126 @@ public sealed partial class HomeViewModel : ViewModelBase
         Loc.Instance.LanguageChanged += (_, _) =>
         {
             foreach (var s in Services) s.Refresh();
+            foreach (var n in Nodes) n.Refresh();
+            OnPropertyChanged(nameof(StatusText));
         };
+        Connection.Crashed += () => Dispatcher.UIThread.Post(() =>
+        {
+            IsConnected = false;
+            Error = Loc.T("home.core_crashed");
+            foreach (var s in Services) s.Latency = null;
+        });
         _ = RefreshProfileAsync();
+        _ = LoadNodesAsync();
+    }
+
+    public string StatusText => Loc.T((IsConnected, IsBusy) switch
+    {
+        (false, false) => "home.disconnected",
+        (false, true) => "home.connecting",
+        (true, false) => "home.connected",
+        (true, true) => "home.disconnecting",
+    });
+
+    /// <summary>The node list, then a speed test for its badges.</summary>
+    public async Task LoadNodesAsync()
+    {
+        try { _nodeList = await AppServices.Instance.Api.NodesAsync(); }
+        catch (ApiException ex) { Error = ex.Message; return; }
+        Nodes.Clear();
+        Nodes.Add(new NodeItemViewModel(null) { IsSelected = true });
+        foreach (var n in _nodeList.Nodes) Nodes.Add(new NodeItemViewModel(n));
+        if (_nodeList.Nodes.Count == 0) { Error = Loc.T("home.no_nodes"); return; }
+        _speedTest = SpeedTestAsync(_nodeList);
+        await _speedTest;
+    }
+
+    private async Task SpeedTestAsync(NodeList list)
+    {
+        try
+        {
+            var run = await SpeedTester.TestAsync(list.Nodes, list.Token, list.CfIps);
+            foreach (var row in Nodes)
+                if (row.Node != null && run.Results.TryGetValue(row.Node.Id, out var l)) row.Latency = l;
+        }
+        catch (Exception ex) when (ex is InvalidOperationException or System.ComponentModel.Win32Exception or System.Text.Json.JsonException)
+        {
+            Error = ex.Message;
+        }
+    }
+
+    [RelayCommand]
+    private void SelectNode(NodeItemViewModel row)
+    {
+        foreach (var n in Nodes) n.IsSelected = n == row;
+    }
+
+    /// <summary>The fastest reachable node and the IP that gave its time; null when none answered.</summary>
+    internal static (ServerNode Node, string? Ip)? SmartPick(IEnumerable<NodeItemViewModel> rows) =>
+        rows.Where(r => r.Node != null && r.Latency is { Ok: true })
+            .OrderBy(r => r.Latency!.Ms)
+            .Select(r => ((ServerNode Node, string? Ip)?)(r.Node!, r.Latency!.Ip))
+            .FirstOrDefault();
+
+    [RelayCommand]
+    private async Task ToggleConnectAsync()
+    {
+        if (IsBusy) return;
+        IsBusy = true;
+        Error = null;
+        try
+        {
+            if (IsConnected)
+            {
+                await Connection.DisconnectAsync();
+                IsConnected = false;
+                foreach (var s in Services) s.Latency = null;
+            }
+            else await ConnectAsync();
+        }
+        catch (CoreException ex) { Error = ex.Message; }
+        finally { IsBusy = false; }
+    }
+
+    private async Task ConnectAsync()
+    {
+        if (_nodeList is not { Nodes.Count: > 0 } list) { Error = Loc.T("home.no_nodes"); return; }
+        if (_speedTest != null) await _speedTest;
+        var row = Nodes.First(n => n.IsSelected);
+        var pick = row.Node == null ? SmartPick(Nodes) : (row.Node, row.Latency?.Ip);
+        if (pick is not { } chosen) { Error = Loc.T("home.no_available_node"); return; }
+        var settings = AppServices.Instance.Settings.Settings;
+        var json = NodeConfig.Build(chosen.Node, list.Token, chosen.Ip, RouteModeService.Effective(settings),
+            RouteModeService.ParseUnlockDomains(list.UnlockDomains));
+        await Connection.ConnectAsync(new ConnectRequest
+        {
+            NodeJson = json,
+            Mode = settings.ConnectMode,
+            MixedPort = settings.MixedPort,
+            AllowLan = settings.AllowLan,
+            // The backend stays reachable outside the tunnel.
+            DirectHosts = [new Uri(settings.ApiBase).Host],
+        });
+        IsConnected = true;
+        foreach (var s in Services) _ = ProbeAsync(s, settings.MixedPort);
+    }
+
+    /// <summary>
+    /// A GET of the service's ProbeUrl through the local proxy port: its milliseconds, or -1 when no
+    /// answer came or the proxy could not reach it (a 5xx).
+    /// </summary>
+    internal static async Task ProbeAsync(ServiceItemViewModel service, int port)
+    {
+        service.Latency = 0;
+        using var http = new HttpClient(new HttpClientHandler { Proxy = new WebProxy($"http://127.0.0.1:{port}"), UseProxy = true })
+        { Timeout = TimeSpan.FromSeconds(8) };
+        var watch = Stopwatch.StartNew();
+        try
+        {
+            using var response = await http.GetAsync(service.ProbeUrl, HttpCompletionOption.ResponseHeadersRead);
+            service.Latency = (int)response.StatusCode < 500 ? Math.Max(1, (int)watch.ElapsedMilliseconds) : -1;
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException) { service.Latency = -1; }
     }
 
     private static Bitmap BlankIcon() =>

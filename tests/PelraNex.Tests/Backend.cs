@@ -22,7 +22,8 @@ public sealed class Backend : IDisposable
     {
         var port = TestEnv.FreePort();
         var data = Path.Combine(Directory.CreateTempSubdirectory("api").FullName, "data.json");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "api", "data.json"), data);
+        // The sample nodes point at the stand-in's own port, here the test's.
+        File.WriteAllText(data, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "api", "data.json")).Replace(":8787", $":{port}"));
         _server = Process.Start(new ProcessStartInfo("python3")
         {
             ArgumentList = { Path.Combine(AppContext.BaseDirectory, "api", "server.py"), "--port", port.ToString(), "--data", data },
