@@ -35,6 +35,9 @@ public sealed partial class HomeViewModel : ViewModelBase
 
     public CoreConnection Connection { get; } = new(AppServices.Instance.Settings);
 
+    [ObservableProperty] private string _portText = AppServices.Instance.Settings.Settings.MixedPort.ToString();
+    [ObservableProperty] private string? _portError;
+
     private NodeList? _nodeList;
     private Task? _speedTest;
 
@@ -58,6 +61,8 @@ public sealed partial class HomeViewModel : ViewModelBase
             foreach (var s in Services) s.Refresh();
             foreach (var n in Nodes) n.Refresh();
             OnPropertyChanged(nameof(StatusText));
+            OnPropertyChanged(nameof(RouteText));
+            OnPropertyChanged(nameof(NetworkText));
         };
         Connection.Crashed += () => Dispatcher.UIThread.Post(() =>
         {
@@ -67,6 +72,7 @@ public sealed partial class HomeViewModel : ViewModelBase
         });
         _ = RefreshProfileAsync();
         _ = LoadNodesAsync();
+        _ = DetectAsync();
     }
 
     public string StatusText => Loc.T((IsConnected, IsBusy) switch
@@ -215,5 +221,75 @@ public sealed partial class HomeViewModel : ViewModelBase
         store.Settings.Language = Loc.Instance.Language == AppLanguage.En ? AppLanguage.Zh : AppLanguage.En;
         store.Save();
         Loc.Instance.Language = store.Settings.Language;
+    }
+
+    private static AppSettings Settings => AppServices.Instance.Settings.Settings;
+
+    private static void Save() => AppServices.Instance.Settings.Save();
+
+    /// <summary>TUN mode and Allow LAN are saved at once and used by the next connect.</summary>
+    public bool TunMode
+    {
+        get => Settings.ConnectMode == ConnectMode.Tun;
+        set { Settings.ConnectMode = value ? ConnectMode.Tun : ConnectMode.Proxy; Save(); OnPropertyChanged(); }
+    }
+
+    public bool AllowLan
+    {
+        get => Settings.AllowLan;
+        set { Settings.AllowLan = value; Save(); OnPropertyChanged(); }
+    }
+
+    /// <summary>Only a port from 1024 to 65535 is saved.</summary>
+    [RelayCommand]
+    private void SavePort()
+    {
+        if (!int.TryParse(PortText.Trim(), out var port) || port is < 1024 or > 65535)
+        {
+            PortError = Loc.T("account.port_invalid");
+            return;
+        }
+        PortError = null;
+        Settings.MixedPort = port;
+        Save();
+    }
+
+    public string? RouteChoice => Settings.RouteChoice?.ToString();
+
+    public string RouteText => Loc.T(Settings.RouteChoice == null ? "route.chosen_auto" : "route.chosen_manual")
+        + " · " + Loc.T(RouteModeService.Effective(Settings) == RouteMode.Unlock ? "route.value_unlock" : "route.value_global");
+
+    public string NetworkText => Settings.Network is not { } n
+        ? Loc.T("route.not_detected")
+        : $"{Loc.T("route.net_region")} {n.Country} · {Loc.T("route.net_isp")} {n.Isp} · {Loc.T("route.net_google")} "
+          + Loc.T(n.GoogleReachable ? "route.reachable" : "route.unreachable");
+
+    /// <summary>"Auto" clears the manual choice, so the detected route applies again.</summary>
+    [RelayCommand]
+    private void SetRoute(string choice)
+    {
+        Settings.RouteChoice = choice == "Auto" ? null : Enum.Parse<RouteMode>(choice);
+        Save();
+        OnPropertyChanged(nameof(RouteChoice));
+        OnPropertyChanged(nameof(RouteText));
+    }
+
+    /// <summary>Detection sees the user's own line only while disconnected.</summary>
+    [RelayCommand]
+    private async Task DetectAsync()
+    {
+        if (IsConnected) { ShowToast(Loc.T("route.detect_disconnected")); return; }
+        ApplyDetected(await RouteModeService.DetectAsync());
+    }
+
+    /// <summary>A detected network is saved with the route it decides; null keeps the old values.</summary>
+    internal void ApplyDetected(DetectedNetwork? network)
+    {
+        if (network == null) return;
+        Settings.Network = network;
+        Settings.RouteAuto = RouteModeService.Decide(network.GoogleReachable, network.Country);
+        Save();
+        OnPropertyChanged(nameof(RouteText));
+        OnPropertyChanged(nameof(NetworkText));
     }
 }
