@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -23,14 +21,7 @@ internal static class TestEnv
         Environment.SetEnvironmentVariable("CALMEMEX_HELPER_TEST_DIR", Path.Combine(Root, "helper"));
     }
 
-    public static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        var port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
+    public static int FreePort() => PelraNex.Services.Core.CoreConnection.FreePort();
 
     public static async Task<bool> WaitFor(Func<bool> condition, int seconds = 15)
     {
