@@ -35,7 +35,7 @@ public sealed partial class HomeViewModel : ViewModelBase
 
     public CoreConnection Connection { get; } = new(AppServices.Instance.Settings);
 
-    [ObservableProperty] private string _portText = AppServices.Instance.Settings.Settings.MixedPort.ToString();
+    [ObservableProperty] private string _portText = Settings.MixedPort.ToString();
     [ObservableProperty] private string? _portError;
 
     private NodeList? _nodeList;
@@ -150,7 +150,7 @@ public sealed partial class HomeViewModel : ViewModelBase
         var row = Nodes.First(n => n.IsSelected);
         var pick = row.Node == null ? SmartPick(Nodes) : (row.Node, row.Latency?.Ip);
         if (pick is not { } chosen) { Error = Loc.T("home.no_available_node"); return; }
-        var settings = AppServices.Instance.Settings.Settings;
+        var settings = Settings;
         var json = NodeConfig.Build(chosen.Node, list.Token, chosen.Ip, RouteModeService.Effective(settings),
             RouteModeService.ParseUnlockDomains(list.UnlockDomains));
         await Connection.ConnectAsync(new ConnectRequest
