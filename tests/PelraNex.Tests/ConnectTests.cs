@@ -25,6 +25,8 @@ public class ConnectTests
         using var _ = new Backend();
         var home = await Measured();
         Assert.Equal("Timeout", home.Nodes[3].LatencyText);
+        // The badge shows the measured delay itself.
+        Assert.Equal($"{home.Nodes[1].Latency!.Ms} ms", home.Nodes[1].LatencyText);
         var port = AppServices.Instance.Settings.Settings.MixedPort;
 
         await home.ToggleConnectCommand.ExecuteAsync(null);

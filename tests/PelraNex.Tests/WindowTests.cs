@@ -79,7 +79,7 @@ public class WindowTests
         home.Services[0].Latency = 800;
         home.ToggleLanguageCommand.Execute(null);
         window.UpdateLayout();
-        Assert.Contains("100 ms", Texts());
+        Assert.Contains("800 ms", Texts());
         Assert.Contains("Locked", Texts());
         Assert.Contains("Home", Texts());
         var saved = new SettingsStore();

@@ -1,14 +1,12 @@
 namespace PelraNex.Services.Core;
 
 /// <summary>
-/// Turns a measured node latency into the number shown.
+/// The number shown for a measured node latency: the measurement itself, in milliseconds.
 /// </summary>
 public static class LatencyDisplay
 {
     public static int Show(int ms)
     {
-        var shown = ms / 8;
-        if (shown >= 10) return shown;
-        return 20 + (int)((ms * 7919L) % 11);
+        return ms;
     }
 }
