@@ -43,6 +43,11 @@ public class HelperDaemonTests
         Assert.True(status.Running);
         Assert.Contains("SB_PROXY_CLIENT_READY", status.Log);
         Assert.Contains("direct: api.example", status.Log);
+        // The API secret reaches the core in its environment, not on the command line other users can read.
+        static string Read(string file) { try { return File.ReadAllText(file); } catch (IOException) { return ""; } }
+        var core = Directory.GetDirectories("/proc").Single(d => Read(d + "/cmdline").Contains("--mode\0tun\0") && Read(d + "/cmdline").Contains(TestEnv.Root));
+        Assert.DoesNotContain("s3cret", Read(core + "/cmdline"));
+        Assert.Contains("SB_PROXY_CLIENT_CLASH_SECRET=s3cret\0", Read(core + "/environ"));
 
         Assert.True((await Send(new() { Cmd = "stop" })).Ok);
         Assert.False((await Send(new() { Cmd = "status" })).Running);

@@ -23,6 +23,8 @@ public sealed class HelperDaemon
 
     // The gateway address that receives DNS inside the TUN.
     private const string TunDns = "172.19.0.2";
+    // The environment variable that carries the Clash API secret to the core.
+    private const string ClashSecretEnv = "SB_PROXY_CLIENT_CLASH_SECRET";
 
     private Process? _proc;
     private ProcessWatch? _client;
@@ -168,6 +170,7 @@ public sealed class HelperDaemon
             };
             foreach (var a in CoreArgs("run", tun).Append("--watch-stdin"))
                 psi.ArgumentList.Add(a);
+            psi.Environment[ClashSecretEnv] = tun.ClashSecret;
 
             var proc = Process.Start(psi) ?? throw new InvalidOperationException("cannot start the core");
             // The handlers capture this writer rather than the field, so they keep writing to the
@@ -220,7 +223,10 @@ public sealed class HelperDaemon
 
     // ---------- core command lines (canonical) ----------
 
-    /// <summary>Core arguments: node arrives on stdin, never in argv.</summary>
+    /// <summary>
+    /// Core arguments: node arrives on stdin, never in argv. The API secret goes in the core's
+    /// environment (ClashSecretEnv), which other local users cannot read, unlike its command line.
+    /// </summary>
     internal static IEnumerable<string> CoreArgs(string command, HelperValidation.Canonical tun)
     {
         yield return command;
@@ -230,7 +236,6 @@ public sealed class HelperDaemon
         // API is always loopback only.
         yield return "--listen"; yield return $"{(tun.AllowLan ? "0.0.0.0" : "127.0.0.1")}:{tun.MixedPort}";
         yield return "--clash-api"; yield return $"127.0.0.1:{tun.ClashPort}";
-        yield return "--clash-secret"; yield return tun.ClashSecret;
         yield return "--data-dir"; yield return CoreDataDir;
         // Direct hosts are joined by commas, so no host may itself contain a comma; with none, the
         // flag is omitted.
@@ -249,6 +254,7 @@ public sealed class HelperDaemon
             RedirectStandardError = true,
         };
         foreach (var a in CoreArgs("check", tun)) psi.ArgumentList.Add(a);
+        psi.Environment[ClashSecretEnv] = tun.ClashSecret;
         using var p = Process.Start(psi)!;
         await p.StandardInput.WriteLineAsync(tun.NodeJson);
         p.StandardInput.Close();

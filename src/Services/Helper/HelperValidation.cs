@@ -22,7 +22,7 @@ public static partial class HelperValidation
         if (tun.MixedPort is < 1024 or > 65535) throw new ArgumentException($"mixed port {tun.MixedPort} out of range");
         if (tun.ClashApiPort is < 1024 or > 65535) throw new ArgumentException($"clash api port {tun.ClashApiPort} out of range");
         if (tun.MixedPort == tun.ClashApiPort) throw new ArgumentException("mixed port and clash api port are the same");
-        // The secret stands on the core's command line, so it is kept to plain token characters.
+        // The secret goes to the core in an environment variable, so it is kept to plain token characters.
         if (!SecretPattern().IsMatch(tun.ClashApiSecret)) throw new ArgumentException("clash api secret is empty or has invalid characters");
         // Hosts are joined with commas for --direct, so only host name and address characters pass.
         var hosts = tun.DirectHosts.Select(h => h.Trim().ToLowerInvariant()).Distinct().ToList();
