@@ -109,6 +109,7 @@ public partial class AppStyles
             Set(Visual.OpacityProperty, 0.92)));
         styles.Add(CreateStyle(PresenterOf(Of(typeof(Button)).Class("primary"), ":pressed"),
             Set(ContentPresenter.BackgroundProperty, Resource("PrimaryGradient")),
+            Set(ContentPresenter.ForegroundProperty, Solid(0xFFFFFFFF)),
             Set(Visual.OpacityProperty, 0.85)));
         styles.Add(CreateStyle(PresenterOf(Of(typeof(Button)).Class("primary"), ":disabled"),
             Set(ContentPresenter.BackgroundProperty, Resource("PrimaryGradient")),
@@ -124,7 +125,12 @@ public partial class AppStyles
             Set(ContentPresenter.ForegroundProperty, Resource("PrimaryDarkBrush")),
             Set(ContentPresenter.BorderBrushProperty, Resource("PrimaryBrush"))));
         styles.Add(CreateStyle(PresenterOf(Of(typeof(Button)).Class("primary").Class("outline"), ":pressed"),
-            Set(ContentPresenter.BackgroundProperty, Resource("SurfaceBrush"))));
+            Set(ContentPresenter.BackgroundProperty, Resource("SurfaceBrush")),
+            Set(ContentPresenter.ForegroundProperty, Resource("PrimaryDarkBrush"))));
+        styles.Add(CreateStyle(PresenterOf(Of(typeof(Button)).Class("primary").Class("outline"), ":disabled"),
+            Set(ContentPresenter.BackgroundProperty, Resource("SurfaceBrush")),
+            Set(ContentPresenter.ForegroundProperty, Resource("PrimaryDarkBrush")),
+            Set(ContentPresenter.BorderBrushProperty, Resource("PrimaryBrush"))));
 
         // Secondary, text, plain and row buttons
         styles.Add(CreateStyle(Of(typeof(Button)).Class("secondary"),
