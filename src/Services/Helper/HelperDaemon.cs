@@ -213,7 +213,11 @@ public sealed class HelperDaemon
             if (_proc is null || _proc.HasExited)
                 return new HelperResponse { Ok = false, Error = _lastError ?? "core exited right after starting", Log = LogTail() };
             if (!ready.Task.IsCompleted)
+            {
+                // A core that never reported ready is stopped, so the failure leaves none running.
+                Stop();
                 return new HelperResponse { Ok = false, Error = "core start timed out", Log = LogTail() };
+            }
         }
         // DNS is overridden only after the core is confirmed running, so a failed start never
         // leaves DNS pointing into the tunnel.
@@ -294,12 +298,14 @@ public sealed class HelperDaemon
                 proc.StandardInput.Close();
                 if (!proc.WaitForExit(5000)) proc.Kill(entireProcessTree: true);
                 proc.WaitForExit(3000); // bounded final reap
-                // The timed waits can return before the output readers finish; the untimed wait
-                // lets the last lines reach the log before it is disposed below.
-                if (proc.HasExited) proc.WaitForExit();
             }
             catch { }
         }
+        // The timed waits, or a core that had already exited, can leave the output readers still
+        // running; the untimed wait lets the last lines reach the log before it is disposed below.
+        if (proc is { HasExited: true }) proc.WaitForExit();
+        // Disposing releases the process handle and its redirected pipes, which each start opens.
+        proc?.Dispose();
         RestoreDnsFromBackup();
         lock (_lock) { _log?.Dispose(); _log = null; }
     }
