@@ -46,6 +46,8 @@ public static class SpeedTester
         var info = new ProcessStartInfo(CorePaths.CoreExe) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = CorePaths.RuntimeDir };
         info.ArgumentList.Add("speedtest");
         using var p = Process.Start(info) ?? throw new InvalidOperationException(Loc.T("core.cannot_start"));
+        // A cancelled test kills the core, which would otherwise go on running without its caller.
+        using var kill = ct.Register(() => { try { p.Kill(entireProcessTree: true); } catch { } });
         await p.StandardInput.WriteAsync(input.AsMemory(), ct);
         // Closing stdin marks the end of the input, so the core can start testing and finish.
         p.StandardInput.Close();
@@ -54,7 +56,11 @@ public static class SpeedTester
         var stderr = p.StandardError.ReadToEndAsync(ct);
         var stdout = await p.StandardOutput.ReadToEndAsync(ct);
         await p.WaitForExitAsync(ct);
-        await stderr;
+        var errors = await stderr;
+        // A core that failed without a result shows the last line of its stderr, rather than every
+        // node showing as unreachable.
+        if (p.ExitCode != 0 && string.IsNullOrWhiteSpace(stdout))
+            throw new InvalidOperationException(Loc.T("core.start_failed") + errors.Trim().Split('\n')[^1]);
         // Empty output becomes an empty array so that parsing never fails on it.
         return string.IsNullOrWhiteSpace(stdout) ? "[]" : stdout.Trim();
     }
