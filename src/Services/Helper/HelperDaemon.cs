@@ -260,6 +260,10 @@ public sealed class HelperDaemon
         foreach (var a in CoreArgs("check", tun)) psi.ArgumentList.Add(a);
         psi.Environment[ClashSecretEnv] = tun.ClashSecret;
         using var p = Process.Start(psi)!;
+        // Disposing the process leaves output read to its end to the caller, so these pipes are
+        // released here, once per start.
+        using var stdout = p.StandardOutput;
+        using var stderr = p.StandardError;
         await p.StandardInput.WriteLineAsync(tun.NodeJson);
         p.StandardInput.Close();
         // Stderr is read concurrently with stdout so neither pipe can fill and block the check
