@@ -45,7 +45,7 @@ public class HelperDaemonTests
         Assert.Contains("direct: api.example", status.Log);
         // The API secret reaches the core in its environment, not on the command line other users can read.
         static string Read(string file) { try { return File.ReadAllText(file); } catch (IOException) { return ""; } }
-        var core = Directory.GetDirectories("/proc").Single(d => Read(d + "/cmdline").Contains("--mode\0tun\0") && Read(d + "/cmdline").Contains(TestEnv.Root));
+        var core = Directory.GetDirectories("/proc").Single(d => Read(d + "/cmdline") is var c && c.Contains("--mode\0tun\0") && c.Contains(TestEnv.Root));
         Assert.DoesNotContain("s3cret", Read(core + "/cmdline"));
         Assert.Contains("SB_PROXY_CLIENT_CLASH_SECRET=s3cret\0", Read(core + "/environ"));
 
