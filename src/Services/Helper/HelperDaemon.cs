@@ -180,12 +180,12 @@ public sealed class HelperDaemon
             {
                 if (e.Data is null) return;
                 // The ready marker is matched on the trimmed line and still written to the log.
-                if (e.Data.Trim() == "SB_PROXY_CLIENT_READY") ready.TrySetResult();
-                lock (log!) log!.WriteLine(e.Data);
+                if (e.Data.Trim() == CoreHost.ReadyLine) ready.TrySetResult();
+                lock (log) log.WriteLine(e.Data);
             };
             proc.ErrorDataReceived += (_, e) =>
             {
-                if (e.Data is not null) lock (log!) log!.WriteLine(e.Data);
+                if (e.Data is not null) lock (log) log.WriteLine(e.Data);
             };
             proc.EnableRaisingEvents = true;
             proc.Exited += (_, _) =>
@@ -377,7 +377,7 @@ public sealed class HelperDaemon
         if (File.Exists(_dnsBackupPath)) return; // a backup exists: never overwrite it
         var backup = MacDns.Override(TunDns);
         File.WriteAllText(_dnsBackupPath, JsonSerializer.Serialize(
-            backup.Select(b => new[] { b.Item1 }.Concat(b.Item2).ToArray())));
+            backup.Select(b => new[] { b.Service }.Concat(b.Servers).ToArray())));
     }
 
     private void RestoreDnsFromBackup()
