@@ -12,8 +12,8 @@ public static class Converters
     public static readonly IValueConverter SelectedWeight =
         new FuncValueConverter<bool, FontWeight>(
             selected => selected
-                ? Avalonia.Media.FontWeight.SemiBold
-                : Avalonia.Media.FontWeight.Normal);
+                ? FontWeight.SemiBold
+                : FontWeight.Normal);
 
     /// <summary>
     /// Latency badge color: green under 150 ms, amber 150-399,

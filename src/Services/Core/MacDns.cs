@@ -79,7 +79,7 @@ internal static class Networksetup
         var nwi = RunTool("/usr/sbin/scutil", "--nwi");
         var line = nwi.Split('\n').FirstOrDefault(l => l.StartsWith("Network interfaces:"));
         // Without the "Network interfaces:" line the set is empty and no service counts as active.
-        var up = line?[("Network interfaces:".Length)..].Split(' ', StringSplitOptions.RemoveEmptyEntries).ToHashSet()
+        var up = line?["Network interfaces:".Length..].Split(' ', StringSplitOptions.RemoveEmptyEntries).ToHashSet()
                  ?? new HashSet<string>();
         return ParseServiceDevices(Run("-listnetworkserviceorder"))
             .Where(kv => up.Contains(kv.Value)).Select(kv => kv.Key).ToHashSet();

@@ -117,11 +117,11 @@ public static class RouteModeService
         {
             // Entries that are not strings are dropped, and so are strings that are empty after
             // trimming; for example, ["a.com", 1, " "] gives ["a.com"].
-            var parsed = (System.Text.Json.JsonSerializer.Deserialize<List<System.Text.Json.JsonElement>>(raw!) ?? [])
+            var parsed = (JsonSerializer.Deserialize<List<JsonElement>>(raw) ?? [])
                 .Where(e => e.ValueKind == JsonValueKind.String).Select(e => e.GetString()!.Trim()).Where(d => d != "").ToList();
             // JSON that parses but leaves nothing usable also falls back to the preset.
-            return parsed.Count > 0 ? parsed : (IReadOnlyList<string>)DefaultUnlockDomains;
+            return parsed.Count > 0 ? parsed : DefaultUnlockDomains;
         }
-        catch (System.Text.Json.JsonException) { return DefaultUnlockDomains; }
+        catch (JsonException) { return DefaultUnlockDomains; }
     }
 }
