@@ -63,12 +63,10 @@ public sealed partial class OrdersViewModel : ViewModelBase
                     // original 9.9 shows "9.9".
                     double amt = Json.Double(node, "paid_amount") > 0 ? Json.Double(node, "paid_amount") : Json.Double(node, "original_amount");
                     string created;
-                    string createdStr = Json.Str(node, "created_at");
-                    if (DateTimeOffset.TryParse(createdStr, out var dto))
+                    if (DateTimeOffset.TryParse(Json.Str(node, "created_at"), out var dto))
                     {
-                        var local = dto.LocalDateTime;
                         // Shown in local time; an unparsable date leaves the cell empty.
-                        created = local.ToString("yyyy-MM-dd HH:mm");
+                        created = dto.LocalDateTime.ToString("yyyy-MM-dd HH:mm");
                     }
                     else created = "";
 

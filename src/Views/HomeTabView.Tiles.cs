@@ -35,7 +35,7 @@ public partial class HomeTabView : UserControl
             content.Children.Add(iconFrame);
             iconFrame.Width = 34d;
             iconFrame.Height = 34d;
-            iconFrame.CornerRadius = new CornerRadius(10d, 10d, 10d, 10d);
+            iconFrame.CornerRadius = new CornerRadius(10d);
             // Without clipping, a square icon would paint over the 10-unit rounded corners, since
             // CornerRadius alone only shapes the border's own background.
             iconFrame.ClipToBounds = true;
