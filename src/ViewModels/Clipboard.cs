@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Input.Platform;
 
 namespace PelraNex.ViewModels;
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PelraNex.Models;
 using PelraNex.Services;
 using PelraNex.Services.Api;
 

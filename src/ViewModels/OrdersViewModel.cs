@@ -1,11 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PelraNex.Models;
 using PelraNex.Services;
 using PelraNex.Services.Api;
 

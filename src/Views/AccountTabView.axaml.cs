@@ -1,7 +1,4 @@
-using System.Net.Http.Json;
-using System.Text.Json.Nodes;
 using Avalonia.Controls;
-using QRCoder;
 
 namespace PelraNex.Views;
 

@@ -1,9 +1,4 @@
-using System.Buffers;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Text.Json.Serialization;
-using PelraNex.Services.Core;
-using PelraNex.Services.Platform;
 
 namespace PelraNex.Services.Helper;
 
