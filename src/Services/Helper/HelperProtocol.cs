@@ -29,7 +29,7 @@ public sealed class TunOptions
     [JsonPropertyName("clash_api_port")] public int ClashApiPort { get; set; }
     [JsonPropertyName("direct_hosts")] public List<string> DirectHosts { get; set; } = [];
     /// <summary>
-    /// Passed to the core on its command line, unlike the node profile.
+    /// Passed to the core in its environment; like the node profile, it never goes on a command line.
     /// </summary>
     [JsonPropertyName("clash_api_secret")] public string ClashApiSecret { get; set; } = "";
 }
