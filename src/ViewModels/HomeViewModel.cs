@@ -217,10 +217,9 @@ public sealed partial class HomeViewModel : ViewModelBase
     [RelayCommand]
     private void ToggleLanguage()
     {
-        var store = AppServices.Instance.Settings;
-        store.Settings.Language = Loc.Instance.Language == AppLanguage.En ? AppLanguage.Zh : AppLanguage.En;
-        store.Save();
-        Loc.Instance.Language = store.Settings.Language;
+        Settings.Language = Loc.Instance.Language == AppLanguage.En ? AppLanguage.Zh : AppLanguage.En;
+        Save();
+        Loc.Instance.Language = Settings.Language;
     }
 
     private static AppSettings Settings => AppServices.Instance.Settings.Settings;
