@@ -267,8 +267,8 @@ public sealed class HelperDaemon
         p.StandardInput.Close();
         // Stderr is read concurrently with stdout so neither pipe can fill and block the check
         // process.
-        var err = p.StandardError.ReadToEndAsync();
-        var output = await p.StandardOutput.ReadToEndAsync();
+        var err = stderr.ReadToEndAsync();
+        var output = await stdout.ReadToEndAsync();
         await p.WaitForExitAsync();
         return (p.ExitCode, output + await err);
     }
