@@ -207,16 +207,19 @@ public sealed class HelperDaemon
         // Whichever finishes first, the result is judged below under the lock: an exited core wins
         // over a timeout.
         await Task.WhenAny(ready.Task, Task.Delay(TimeSpan.FromSeconds(20)));
+        bool timedOut;
         lock (_lock)
         {
             if (_proc is null || _proc.HasExited)
                 return new HelperResponse { Ok = false, Error = _lastError ?? "core exited right after starting", Log = LogTail() };
-            if (!ready.Task.IsCompleted)
-            {
-                // A core that never reported ready is stopped, so the failure leaves none running.
-                Stop();
-                return new HelperResponse { Ok = false, Error = "core start timed out", Log = LogTail() };
-            }
+            timedOut = !ready.Task.IsCompleted;
+        }
+        if (timedOut)
+        {
+            // A core that never reported ready is stopped, so the failure leaves none running. Stop
+            // runs outside the lock: its Dispose waits for the core's Exited callback, which takes it.
+            Stop();
+            return new HelperResponse { Ok = false, Error = "core start timed out", Log = LogTail() };
         }
         // DNS is overridden only after the core is confirmed running, so a failed start never
         // leaves DNS pointing into the tunnel.
